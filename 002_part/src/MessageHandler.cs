@@ -5,17 +5,17 @@ using Wolverine.Attributes;
 
 public static class MessageHandler {
     public static void Handle(SendMessage message, Microsoft.Extensions.Logging.ILogger logger) 
-        => logger.LogInformation("Sent {Topic}: {MessageReceived}", message.Topic, message.Content);
+        => logger.LogInformation("Sent: {MessageReceived}", message.Message);
     public static void Handle(UserDocument user, Microsoft.Extensions.Logging.ILogger logger) 
         => logger.LogInformation("Got user: {User}", user);
     public static void Handle(UserNameChanged change, Microsoft.Extensions.Logging.ILogger logger) 
-        => logger.LogInformation("User changed name from {OldName} to {NewName}", change.OldName, change.Name);
+        => logger.LogInformation("User {Id} changed name to {NewName}", change.Id, change.NewName);
     /// <summary>
     /// The returned NumbersAdded is sent on by Wolverine as a cascading message rather than
     /// discarded.
     /// </summary>
     public static NumbersAdded Handle(AddThem request) 
-        => new NumbersAdded(addTheseNumbers(request.numbers.ToArray()));
+        => new NumbersAdded(addTheseNumbers(request.Numbers.ToArray()));
 
     /// <summary>
     /// The sum is unchecked int arithmetic, so large totals wrap silently; an empty list yields

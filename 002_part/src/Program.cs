@@ -5,10 +5,10 @@ var builder = WebApplication.CreateBuilder(args);
 // Outgoing messages go to subject "outbox.incoming" while listening happens on "outbox.outgoing",
 // so this service never consumes what it publishes.
 builder.Host.UseWolverine(opts => {
-    opts.UseNats("nats://nats.nats.svc:4222")
+    opts.UseNats(builder.Configuration.GetConnectionString("nats")!)
     .AutoProvision()
     .AutoPurgeOnStartup();
-        opts.PublishAllMessages().ToNats("outbox.incoming").BufferedInMemory();
+        opts.PublishAllMessages().ToNatsSubject("outbox.incoming").BufferedInMemory();
         opts.ListenToNatsSubject("outbox.outgoing");
 });
 
