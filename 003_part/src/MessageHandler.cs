@@ -1,4 +1,5 @@
 using Marten;
+using Marten.Patching;
 using Messages;
 using Microsoft.Extensions.Logging;
 
@@ -17,12 +18,7 @@ public static class MessageHandler
     /// </summary>
     public static NumbersAdded Handle(AddThem request)
     {
-        return new NumbersAdded()
-        {
-            NumberOne = request.NumberOne,
-            NumberTwo = request.NumberTwo,
-            Total = request.NumberOne + request.NumberTwo
-        };
+        return new NumbersAdded(request.Numbers.Sum());
     }
 
     /// <summary>
@@ -41,9 +37,8 @@ public static class MessageHandler
     {
         // carry an up-to-date copy of the user document
         // should already exist so just maintain the changes
-        session.Patch<UserDocument>(nameChanged.UserId)
-            .Set(ud => ud.FirstName, nameChanged.FirstName)
-            .Set(ud => ud.LastName, nameChanged.LastName);
+        session.Patch<UserDocument>(nameChanged.Id)
+            .Set(ud => ud.Name, nameChanged.NewName);
 
         await session.SaveChangesAsync();
     }

@@ -1,4 +1,5 @@
 using ApiTwo;
+using JasperFx;
 using Marten;
 using Messages;
 using Microsoft.AspNetCore.Http.Json;
@@ -6,6 +7,7 @@ using Weasel.Core;
 using Wolverine;
 using Wolverine.Http;
 using Wolverine.Http.Marten;
+using Wolverine.Marten;
 using Wolverine.Nats;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -17,7 +19,7 @@ var settings = builder.Configuration.GetSection(nameof(Settings)).Get<Settings>(
 builder.Host.UseWolverine(options =>
 {
     options.UseMartenSessionLogging();
-    builder.Host.ApplyOaktonExtensions();
+    builder.Host.ApplyJasperFxExtensions();
 
     options.UseNats();
 
@@ -40,6 +42,8 @@ builder.Services.AddMarten(options =>
     options.UseSystemTextJsonForSerialization();
 }).UseLightweightSessions().IntegrateWithWolverine();
 
+builder.Services.AddWolverineHttp();
+
 var app = builder.Build();
 
 app.MapWolverineEndpoints();
@@ -53,6 +57,6 @@ app.MapPost("/publish/user-document", async (IDocumentSession session) =>
 
 // Running through Oakton lets command-line arguments pick a command instead of only starting the
 // host.
-await app.RunOaktonCommands(args);
+await app.RunJasperFxCommands(args);
 
 public partial class Program;

@@ -1,0 +1,6 @@
+namespace ApiTwo;
+
+public class Settings
+{
+    public string DatabaseConnection { get; set; } = "";
+}
