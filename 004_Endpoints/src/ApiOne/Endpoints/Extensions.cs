@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Http;
 using Marten;
-using Message;
 using Messages;
 using Wolverine;
 
@@ -12,9 +11,8 @@ public static class Extensions
     {
         endpoints.MapPost("/send", async (SendMessage request, IMessageBus messageBus) =>
         {
-            // A fresh Guid per request keeps identical contents distinct as separate messages.
-            await messageBus.PublishAsync(new Message.Message(Id: Guid.NewGuid(), request.Content));
-            Console.WriteLine($"Message received: {request.Content}");
+            await messageBus.PublishAsync(request);
+            Console.WriteLine($"Message received: {request.Message}");
             // Success means only that publishing completed, not that any receiver handled the
             // message.
             return Results.Ok();
@@ -22,14 +20,14 @@ public static class Extensions
         
         endpoints.MapPost("/add", async (AddThem request, IMessageBus bus) =>
         {
-            await bus.PublishAsync(new TaskRequest(1, 2));
-            Console.WriteLine($"Add Them received: {request.One} {request.Two}");
+            await bus.PublishAsync(request);
+            Console.WriteLine($"Add Them received: {string.Join(" ", request.Numbers)}");
             return Results.Ok();
         });
 
         endpoints.MapPost("/users", async (UserCreate user, IMessageBus bus) =>
         {
-            await bus.PublishAsync(new CreateUser(user.Name));
+            await bus.PublishAsync(new UserDocument(Guid.NewGuid(), user.Name));
             Console.WriteLine($"Add Them received: {user}");
             return Results.Ok();
         });
@@ -38,7 +36,7 @@ public static class Extensions
         // it.
         endpoints.MapPut("/users/{id:guid}", async (Guid id, UserCreate user, IMessageBus bus) =>
         {
-            await bus.PublishAsync(new UpdateUser(id, user.Name));
+            await bus.PublishAsync(new UserNameChanged(id, user.Name));
             Console.WriteLine($"updating the user {user}");
             return Results.Ok();
         });
