@@ -54,7 +54,7 @@ public class ApiTwoTests(Service<ApiTwo::Program> service) : IClassFixture<Servi
     [InlineData("resources list", "marten://store")]
     public async Task Runs_commands(string command, string expected)
     {
-        var project = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../003_part"));
+        var project = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../ApiTwo"));
         using var process = Process.Start(new ProcessStartInfo("dotnet", $"run --no-build --project {project} -- {command}")
             { RedirectStandardOutput = true })!;
         var output = await process.StandardOutput.ReadToEndAsync();
